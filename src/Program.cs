@@ -1,5 +1,6 @@
 using NPOI.HSSF.UserModel;
 using NPOI.POIFS.FileSystem;
+using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using System;
 using System.Collections.Generic;
@@ -180,6 +181,58 @@ namespace ConsoleApp1
             {
                 // XSSFWorkbook reads only the .xlsx format.
                 hssfworkbook = new XSSFWorkbook(file);
+            }
+        }
+        /// <summary>
+        /// Reads one sheet into a DataTable of dataSet1. The first row holds the headers; only
+        /// the columns that CheckLang accepts are kept, each header once.
+        /// </summary>
+        static void xlsxToDT3(int sheetIndex)
+        {
+            ISheet sheet = hssfworkbook.GetSheetAt(sheetIndex);
+            DataTable table = new DataTable(sheet.SheetName);
+            DataFormatter formatter = new DataFormatter();
+            List<int> colIndexlist = new List<int>();   // Store kept column indexes
+            if (g_bDebug) Console.WriteLine("Handle sheet [{0}] [{1}]", sheetIndex, sheet.SheetName);
+
+            IRow headerRow = sheet.GetRow(sheet.FirstRowNum);
+            if (headerRow != null)
+            {
+                foreach (ICell cell in headerRow.Cells)
+                {
+                    string header = formatter.FormatCellValue(cell);
+                    if (CheckLang(header) && !table.Columns.Contains(header))
+                    {
+                        table.Columns.Add(header, typeof(string));
+                        colIndexlist.Add(cell.ColumnIndex);
+                    }
+                }
+                for (int I = sheet.FirstRowNum + 1; I <= sheet.LastRowNum; I++)
+                {
+                    IRow row = sheet.GetRow(I);
+                    if (row == null)
+                    {
+                        continue;
+                    }
+                    DataRow dataRow = table.NewRow();
+                    for (int J = 0; J < colIndexlist.Count; J++)
+                    {
+                        ICell cell = row.GetCell(colIndexlist[J]);
+                        if (cell != null)
+                        {
+                            dataRow[J] = formatter.FormatCellValue(cell);
+                        }
+                    }
+                    table.Rows.Add(dataRow);
+                }
+            }
+            dataSet1.Tables.Add(table);
+
+            if (g_bDebug)
+            {
+                DisplayData(table);
+                SaveIniData(table);
+                SaveResxData(table);
             }
         }
         /// <summary>

@@ -19,7 +19,7 @@ namespace ConsoleApp1
         static List<string> langStrlist = new List<string>();   // Store Lang strings
         static List<string> IDStrlist = new List<string>();   // Store ID strings
         static List<string[]> langMaplist = new List<string[]>();   // Store Lang map
-        private static XSSFWorkbook hssfworkbook;
+        private static XSSFWorkbook workbook;
         static string excelPath;
         static string excelName;
         static bool g_bDebug = false;
@@ -142,7 +142,7 @@ namespace ConsoleApp1
 
             int I = 0;
             // Every sheet index from 0 to NumberOfSheets - 1 is passed in turn.
-            while (I < hssfworkbook.NumberOfSheets)
+            while (I < workbook.NumberOfSheets)
             {
                 xlsxToDT3(I);
                 I++;
@@ -180,7 +180,7 @@ namespace ConsoleApp1
             using (FileStream file = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 // XSSFWorkbook reads only the .xlsx format.
-                hssfworkbook = new XSSFWorkbook(file);
+                workbook = new XSSFWorkbook(file);
             }
         }
         /// <summary>
@@ -189,7 +189,7 @@ namespace ConsoleApp1
         /// </summary>
         static void xlsxToDT3(int sheetIndex)
         {
-            ISheet sheet = hssfworkbook.GetSheetAt(sheetIndex);
+            ISheet sheet = workbook.GetSheetAt(sheetIndex);
             DataTable table = new DataTable(sheet.SheetName);
             DataFormatter formatter = new DataFormatter();
             List<int> colIndexlist = new List<int>();   // Store kept column indexes

@@ -166,7 +166,7 @@ namespace ConsoleApp1
             int nGetlangCount = langStrlist.Count;
             for (int i = 0; i < nGetlangCount; i++)
             {
-                ParseDataByLang(langStrlist[i], langMaplist[i][1], langMaplist[i][3], langMaplist[i][4]);   // LangSect, LangstrName, ResxName, HITXMLName
+                ParseDataByLang(langStrlist[i], langMaplist[i][1], langMaplist[i][3], langMaplist[i][4]);   // langstr, iniName, ResxName, HITXMLName
             }
 
             Console.WriteLine("");
@@ -279,7 +279,7 @@ namespace ConsoleApp1
         static void ParseDataByLang(string langstr, string iniName, string ResxName, string HITXMLName)
         {
             int I;
-            List<string[]> langStrList = new List<string[]>();
+            List<string[]> langList = new List<string[]>();
             int nCount = dataSet1.Tables.Count;
             int numEmptystr = 0;
 
@@ -299,7 +299,7 @@ namespace ConsoleApp1
                             // Column 0 is taken as the string key, so every sheet must have its ID
                             // column first. Rows from all sheets are merged into one list in sheet
                             // order.
-                            langStrList.Add(new string[] { row[0].ToString(), row[col].ToString() });
+                            langList.Add(new string[] { row[0].ToString(), row[col].ToString() });
                             // An empty cell, including DBNull, converts to "" and counts as empty.
                             if (row[col].ToString() == "")
                             {
@@ -311,12 +311,12 @@ namespace ConsoleApp1
                     }
                 }
             }
-            int numAllstr = langStrList.Count;
+            int numAllstr = langList.Count;
             if (g_bDebug)
             {
                 for (I = 0; I < numAllstr; I++)
                 {
-                    Console.WriteLine("      {0} = {1}", langStrList[I][0], langStrList[I][1]);
+                    Console.WriteLine("      {0} = {1}", langList[I][0], langList[I][1]);
                 }
             }
             // A language with no column in any sheet, or only empty cells, produces no INI
@@ -339,19 +339,19 @@ namespace ConsoleApp1
                 }
             }
             // Save data
-            SaveIniByLang(langStrList, iniName);
-            SaveResxByLang(langStrList, ResxName);
-            SaveHITXMLByLang(langStrList, HITXMLName);
+            SaveIniByLang(langList, iniName);
+            SaveResxByLang(langList, ResxName);
+            SaveHITXMLByLang(langList, HITXMLName);
             Console.WriteLine("Generate Lang Data [{0}][{1}]",  iniName, ResxName);
             return;
         }
-        static void SaveIniByLang(List<string[]> langList, string langstr)
+        static void SaveIniByLang(List<string[]> langList, string iniName)
         {
             // Opened in append mode, so each language adds its own section. This is why Main
             // deletes the file before the loop; otherwise sections from earlier runs would pile
             // up.
             StreamWriter writer = new StreamWriter(".\\_" + excelName + "_Lang.ini", true, System.Text.Encoding.Unicode);
-            writer.WriteLine("[{0}]", langstr);
+            writer.WriteLine("[{0}]", iniName);
             int sCount = langList.Count;
             for (int I = 0; I < sCount; I++)
             {
@@ -361,13 +361,13 @@ namespace ConsoleApp1
             writer.Close();
             if (g_bDebug) Console.WriteLine("  SaveIniByLang done !");
         }
-        static void SaveResxByLang(List<string[]> langList, string langstr)
+        static void SaveResxByLang(List<string[]> langList, string ResxName)
         {
-            string fileName = ".\\_" + excelName + "_Resx";
-            Directory.CreateDirectory(fileName);
+            string folderName = ".\\_" + excelName + "_Resx";
+            Directory.CreateDirectory(folderName);
             // Produces names like Strings.zh-TW.resx. The file content is written when the using
             // block disposes the writer.
-            using (System.Resources.ResXResourceWriter resx = new System.Resources.ResXResourceWriter(fileName + "\\Strings." + langstr + ".resx"))
+            using (System.Resources.ResXResourceWriter resx = new System.Resources.ResXResourceWriter(folderName + "\\Strings." + ResxName + ".resx"))
             {
                 int sCount = langList.Count;
                 for (int I = 0; I < sCount; I++)
@@ -377,12 +377,12 @@ namespace ConsoleApp1
             }
             if (g_bDebug) Console.WriteLine("  SaveResxByLang done !");
         }
-        static void SaveHITXMLByLang(List<string[]> langList, string langstr)
+        static void SaveHITXMLByLang(List<string[]> langList, string HITXMLName)
         {
             string folderName = ".\\_" + excelName + "_HITXML";
             Directory.CreateDirectory(folderName);
             // Named by the last langMaplist field, e.g. Taiwan.xml.
-            string fileName = folderName + "\\" + langstr + ".xml";
+            string fileName = folderName + "\\" + HITXMLName + ".xml";
             if (File.Exists(fileName))
             {
                 File.Delete(fileName);

@@ -1,13 +1,9 @@
-using NPOI.HSSF.UserModel;
-using NPOI.POIFS.FileSystem;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using System.Text;
-using System.Windows.Forms;
 using System.Xml;
 
 namespace ConsoleApp1

@@ -1,3 +1,4 @@
+using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using System;
 using System.Collections;
@@ -49,10 +50,10 @@ namespace ConsoleApp1.Tests
             XSSFWorkbook workbook = new XSSFWorkbook();
             for (int s = 0; s < sheets.Length; s++)
             {
-                XSSFSheet sheet = (XSSFSheet)workbook.CreateSheet("Sheet" + (s + 1));
+                ISheet sheet = workbook.CreateSheet("Sheet" + (s + 1));
                 for (int r = 0; r < sheets[s].Length; r++)
                 {
-                    NPOI.SS.UserModel.IRow row = sheet.CreateRow(r);
+                    IRow row = sheet.CreateRow(r);
                     for (int c = 0; c < sheets[s][r].Length; c++)
                     {
                         object value = sheets[s][r][c];
